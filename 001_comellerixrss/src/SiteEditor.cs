@@ -52,24 +52,24 @@ namespace com.ellerix.rss {
 
         private void configureIndexDescriptions(IndexDescriptions desc) {
             switch (desc) {
-                case IndexDescriptions.New:
+                case IndexDescriptions.NEW:
                     indexDescriptions.Checked = true;
                     this.descriptionNew.Checked = true;
                     break;
-                case IndexDescriptions.Old:
+                case IndexDescriptions.OLD:
                     indexDescriptions.Checked = true;
                     this.descriptionOld.Checked = true;
                     break;
-                // Any unrecognised value is shown the same way as All.
+                // Any unrecognised value is shown the same way as BOTH.
                 default:
-                case IndexDescriptions.All:
+                case IndexDescriptions.BOTH:
                     indexDescriptions.Checked = true;
                     this.descriptionBoth.Checked = true;
                     break;
-                case IndexDescriptions.None:
+                case IndexDescriptions.NONE:
                     indexDescriptions.Checked = false;
                     // With descriptions off, Both is still selected, so ticking the box again
-                    // starts from All.
+                    // starts from BOTH.
                     this.descriptionBoth.Checked = true;
                     break;
             }
@@ -462,15 +462,15 @@ namespace com.ellerix.rss {
                 site.setSaveEnclosures(saveEnclosures.Checked);
                 // Starts as None, so ticking the box with no radio button selected also stores
                 // None.
-                IndexDescriptions desc = IndexDescriptions.None;
+                IndexDescriptions desc = IndexDescriptions.NONE;
                 if (!indexDescriptions.Checked)
-                    desc = IndexDescriptions.None;
+                    desc = IndexDescriptions.NONE;
                 else if (descriptionNew.Checked)
-                    desc = IndexDescriptions.New;
+                    desc = IndexDescriptions.NEW;
                 else if (descriptionBoth.Checked)
-                    desc = IndexDescriptions.All;
+                    desc = IndexDescriptions.BOTH;
                 else if (descriptionOld.Checked)
-                    desc = IndexDescriptions.Old;
+                    desc = IndexDescriptions.OLD;
                 site.setDescriptionInIndex(desc);
             } catch (MalformedURLException) {
                 MessageBox.Show("The URL mentioned is invalid.", "Invalid URL.",

@@ -7,7 +7,6 @@ using System.Reflection;
 using log4net;
 using com.ellerix.engine;
 using com.ellerix.networking;
-using com.ellerix.presentation;
 
 namespace com.ellerix.feeds
 {

@@ -98,10 +98,10 @@ namespace com.ellerix.rss {
             if(workingDirectory.Length==0) {
                 // Falls back to the process's current directory when no install directory is
                 // stored, e.g. "C:\\App" becomes "C:\\App\\RSS".
-                workingDirectory = config.GetValue("InstallDir", Directory.GetCurrentDirectory()) as string;
+                workingDirectory = config.GetValue("InstallDir", System.IO.Directory.GetCurrentDirectory()) as string;
                 workingDirectory += "\\RSS";
-                if (!Directory.Exists(workingDirectory)) {
-                    Directory.CreateDirectory(workingDirectory);
+                if (!System.IO.Directory.Exists(workingDirectory)) {
+                    System.IO.Directory.CreateDirectory(workingDirectory);
                 }
                 // Persists the derived path so later starts skip this fallback.
                 // setWorkingDirectory checks the field already assigned above, so the directory
@@ -111,12 +111,12 @@ namespace com.ellerix.rss {
 
             // Reached with a stored path that may have been deleted since; startup fails rather
             // than running with a stale directory.
-            if (!Directory.Exists(workingDirectory)) {
+            if (!System.IO.Directory.Exists(workingDirectory)) {
                 throw new System.Exception("Working directory does not exist: " + workingDirectory);
             }
 
             // Relative paths used elsewhere resolve against this directory from here on.
-            Directory.SetCurrentDirectory(workingDirectory);
+            System.IO.Directory.SetCurrentDirectory(workingDirectory);
             HTTP.setTimeout(getHttpTimeout());
             // Missing values become empty strings, which getFeedBaseDirectory treats as "not set".
             handheldDirectory = config.GetValue("HandheldDirectory", "") as string;
@@ -133,12 +133,12 @@ namespace com.ellerix.rss {
         /// </summary>
         public static void setWorkingDirectory(string dir) {
 
-            if (!Directory.Exists(workingDirectory)) {
+            if (!System.IO.Directory.Exists(workingDirectory)) {
                 throw new System.Exception("Working directory does not exist: " + workingDirectory);
             }
 
             config.SetValue("WorkingDirectory", dir);
-            Directory.SetCurrentDirectory(workingDirectory);
+            System.IO.Directory.SetCurrentDirectory(workingDirectory);
             workingDirectory = dir;
 
         }

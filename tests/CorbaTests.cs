@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+using com.ellerix.rss.activesync;
+
+namespace tests {
+    /// <summary>
+    /// Writes down each call it gets, one line a call.
+    /// </summary>
+    public class RecordingObserver : SynchronizationObserver, UpdateNotification, ServiceStopper {
+        public List<string> calls = new List<string>();
+
+        private void record(string call) { lock (calls) { calls.Add(call); } }
+        public void changeStatus(string status) { record("status " + status); }
+        public void start() { record("start"); }
+        public void setLastError(string error) { record("error " + error); }
+        public void setDirectoryCount(int count) { record("count " + count); }
+        public void processingDirectory(string name) { record("directory " + name); }
+        public void copyingFile(string name, string reason) { record("copy " + name); }
+        public void removingFile(string file) { record("remove " + file); }
+        public void removingDirectory(string directory) { record("rmdir " + directory); }
+        public void complete() { record("complete"); }
+        public void startingUpdate() { record("startingUpdate"); }
+        public void finishedUpdate() { record("finishedUpdate"); }
+        public void stopService() { record("stopService"); }
+    }
+
+    public class CorbaTests {
+        [Fact]
+        public void remoteObserversGetTheReplayAndTheEvents() {
+            RecordingObserver viewer = new RecordingObserver(), service = new RecordingObserver();
+            Assert.False(CORBA.subscribeObserver(viewer, true));
+
+            SynchronizationObserverList list = new SynchronizationObserverList();
+            CORBA.initializeServer(service, list, service);
+            list.changeStatus("Waiting");
+            list.start();
+            list.setDirectoryCount(3);
+            list.processingDirectory("\\a");
+
+            Assert.True(CORBA.subscribeObserver(viewer, true));
+            Assert.Equal(new string[] { "status Waiting", "error ", "start", "count 3", "directory \\a" }, viewer.calls.ToArray());
+            list.copyingFile("x.html", "new");
+            list.complete();
+            CORBA.unsubscribeObserver();
+            list.changeStatus("after");
+            Assert.Equal(new string[] { "copy x.html", "complete" }, viewer.calls.GetRange(5, viewer.calls.Count - 5).ToArray());
+
+            CORBA.getUpdateNotification().startingUpdate();
+            CORBA.getUpdateNotification().finishedUpdate();
+            CORBA.stopService();
+            Assert.Equal(new string[] { "startingUpdate", "finishedUpdate", "stopService" }, service.calls.ToArray());
+        }
+    }
+}
