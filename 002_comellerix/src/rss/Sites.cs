@@ -5,6 +5,7 @@ using System.Xml;
 using log4net;
 using com.ellerix.feeds;
 using com.ellerix.networking;
+using com.ellerix.rss.activesync;
 
 namespace com.ellerix.rss {
     /// <summary>
@@ -66,6 +67,90 @@ namespace com.ellerix.rss {
                 root.AppendChild(site.toXml(doc));
             }
             doc.Save(getFilename());
+        }
+
+        public SiteRefs getSiteReferences() {
+            return new SiteRefs(sites);
+        }
+
+        /// <summary>
+        /// Updates every site and writes the root index. A running sync service is told that the
+        /// update starts and when it has finished; a site that fails is logged and the others still
+        /// update. deinitialize comes last, even after a failure.
+        /// </summary>
+        public void update(UpdateProgress progress) {
+            UpdateNotification notify = CORBA.getUpdateNotification();
+
+            notify.startingUpdate();
+            try {
+                progress.initialize(this);
+                foreach (Site site in sites) {
+                    progress.starting(site);
+                    try {
+                        site.update(progress, getSiteReferences());
+                    } catch (Exception e) {
+                        log.Error("Unable to update " + site.getURL() + ": " + e.Message, e);
+                    }
+                    progress.completed(site);
+                }
+                saveSites();
+                writeIndex();
+            } finally {
+                notify.finishedUpdate();
+                progress.deinitialize();
+            }
+        }
+
+        /// <summary>
+        /// The root index.html, linking the index page of each site that has one, the most recently
+        /// changed first.
+        /// </summary>
+        private void writeIndex() {
+            FileManipulation files = new FilesystemManipulation();
+            List<Site> sorted = sites.FindAll(delegate(Site site) { return files.exists(site.getIndexFile()); });
+            System.Text.StringBuilder page = new System.Text.StringBuilder();
+
+            sorted.Sort(new LastModificationSiteSorter());
+            page.Append("<html><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\">"
+                + "<title>ReallySimpleSnagger</title></head><body><h1>ReallySimpleSnagger</h1>\n<ul>\n");
+            foreach (Site site in sorted) {
+                page.Append("<li><a href=\"").Append(site.getIndexFile().Replace('\\', '/')).Append("\">")
+                    .Append(System.Net.WebUtility.HtmlEncode(site.getTitle())).Append("</a></li>\n");
+            }
+            page.Append("</ul></body></html>\n");
+            files.write("index.html", page.ToString());
+        }
+
+        /// <summary>
+        /// Removes the site, purging its content first when asked, and saves.
+        /// </summary>
+        public void remove(Site site, bool purge) {
+            if (purge) {
+                site.purgeAllItems(getSiteReferences());
+            }
+            sites.Remove(site);
+            saveSites();
+        }
+
+        public void purgeAllSites() {
+            foreach (Site site in sites) {
+                site.purgeAllItems(getSiteReferences());
+            }
+            saveSites();
+        }
+
+        /// <summary>
+        /// Drops each item whose saved file is missing, so the next update fetches it again, and
+        /// saves.
+        /// </summary>
+        public void verifyReferencesAgainstDisk() {
+            int dropped = 0;
+
+            foreach (Site site in sites) {
+                dropped += site.verifyReferences();
+            }
+            log.Info("Verified the references of " + sites.Count + " sites; " + dropped + " items had lost their files.");
+            saveSites();
         }
 
         /// <summary>
