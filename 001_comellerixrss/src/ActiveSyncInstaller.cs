@@ -16,10 +16,9 @@ namespace com.ellerix.rss {
         /// </summary>
         public ActiveSyncInstaller() {
             RegistryKeyPermissionCheck check = RegistryKeyPermissionCheck.ReadWriteSubTree;
-            // Opened writable so that install and uninstall can change the Run key. OpenSubKey
-            // returns null if the key is missing; isInstalled then falls into its catch and
-            // reports false.
-            key = Registry.CurrentUser.OpenSubKey(StartupKey, check);
+            // Opened writable so that install and uninstall can change the Run key, and created
+            // when it is missing, so that installing works on a fresh registry too.
+            key = Registry.CurrentUser.CreateSubKey(StartupKey, check);
         }
 
         /// <summary>

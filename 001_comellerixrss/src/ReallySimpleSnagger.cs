@@ -11,9 +11,7 @@ using System.Threading;
 
 using log4net;
 using Shell32;
-using TALREZA.Log;
 
-using RSSLib;
 
 using com.ellerix.networking;
 
@@ -729,7 +727,7 @@ namespace com.ellerix.rss {
             Shell32.ShellClass sc = new Shell32.ShellClass();
             // The output folder is taken to be the process's current directory, so it depends on
             // how the program was started.
-            sc.Open( Directory.GetCurrentDirectory() );
+            sc.Open( System.IO.Directory.GetCurrentDirectory() );
         }
 
         private void menuItemOutputFolder_Click( object sender, EventArgs e ) {

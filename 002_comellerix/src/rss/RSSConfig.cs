@@ -104,8 +104,8 @@ namespace com.ellerix.rss {
                     System.IO.Directory.CreateDirectory(workingDirectory);
                 }
                 // Persists the derived path so later starts skip this fallback.
-                // setWorkingDirectory checks the field already assigned above, so the directory
-                // must exist before this call.
+                // setWorkingDirectory checks that the directory exists, so it is made before this
+                // call.
                 setWorkingDirectory(workingDirectory);
             }
 
@@ -128,17 +128,17 @@ namespace com.ellerix.rss {
         }
 
         /// <summary>
-        /// Checks and changes to the current working directory before overwriting the field, while
-        /// the registry receives the new value.
+        /// Checks that the new directory exists and changes to it; the field and the registry
+        /// receive the new value.
         /// </summary>
         public static void setWorkingDirectory(string dir) {
 
-            if (!System.IO.Directory.Exists(workingDirectory)) {
-                throw new System.Exception("Working directory does not exist: " + workingDirectory);
+            if (!System.IO.Directory.Exists(dir)) {
+                throw new System.Exception("Working directory does not exist: " + dir);
             }
 
             config.SetValue("WorkingDirectory", dir);
-            System.IO.Directory.SetCurrentDirectory(workingDirectory);
+            System.IO.Directory.SetCurrentDirectory(dir);
             workingDirectory = dir;
 
         }
