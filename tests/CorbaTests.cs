@@ -16,10 +16,10 @@ namespace tests {
         public void setLastError(string error) { record("error " + error); }
         public void setDirectoryCount(int count) { record("count " + count); }
         public void processingDirectory(string name) { record("directory " + name); }
-        public void copyingFile(string name, string reason) { record("copy " + name); }
+        public virtual void copyingFile(string name, string reason) { record("copy " + name); }
         public void removingFile(string file) { record("remove " + file); }
         public void removingDirectory(string directory) { record("rmdir " + directory); }
-        public void complete() { record("complete"); }
+        public virtual void complete() { record("complete"); }
         public void startingUpdate() { record("startingUpdate"); }
         public void finishedUpdate() { record("finishedUpdate"); }
         public void stopService() { record("stopService"); }

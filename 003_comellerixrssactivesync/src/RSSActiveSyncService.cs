@@ -64,15 +64,13 @@ namespace com.ellerix.rss.activesync
         }
 
         /// <summary>
-        /// args[0] is the path of the running executable, so the child process is this same program
-        /// in daemon mode.
+        /// The child process is this same program in daemon mode; its path is taken from this
+        /// assembly, since a service host's command line names the host.
         /// </summary>
         private void runRealService()
         {
-            string[] args = Environment.GetCommandLineArgs();
-
             Process process = new Process();
-            process.StartInfo.FileName = args[0];
+            process.StartInfo.FileName = typeof(RSSActiveSyncService).Assembly.Location;
             process.StartInfo.Arguments = "-daemon";
             process.Start(); 
             process.WaitForExit();

@@ -187,6 +187,25 @@ namespace com.ellerix.rss.activesync
                     }
 
                     args[0] = args[0].ToLower();
+
+                    // -daemon syncs without the tray until CORBA.stopService stops it; -service
+                    // runs the service, which starts this program again with -daemon.
+                    if (args[0].Equals("-daemon"))
+                    {
+                        RSSConfig.initialize("RSSSyncService");
+                        SynchronizationObserverList list = new SynchronizationObserverList();
+                        list.add(new LoggingSynchronizationObserver());
+                        new RSSSync(list).run();
+                    }
+                    else if (args[0].Equals("-service"))
+                    {
+                        ServiceBase.Run(new RSSActiveSyncService());
+                    }
+                    else
+                    {
+                        log.Error("Unknown option: " + args[0]);
+                        System.Environment.Exit(1);
+                    }
                 }
                 else
                 {
