@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 using com.ellerix.rss.activesync;
 
@@ -23,6 +24,18 @@ namespace tests {
         public void startingUpdate() { record("startingUpdate"); }
         public void finishedUpdate() { record("finishedUpdate"); }
         public void stopService() { record("stopService"); }
+
+        /// <summary>
+        /// The calls once there are count of them, or what came within three seconds.
+        /// </summary>
+        public string[] waitFor(int count) {
+            for (int i = 0; i < 30 && calls.Count < count; i++) {
+                System.Threading.Thread.Sleep(100);
+            }
+            lock (calls) {
+                return calls.ToArray();
+            }
+        }
     }
 
     public class CorbaTests {
@@ -39,12 +52,13 @@ namespace tests {
             list.processingDirectory("\\a");
 
             Assert.True(CORBA.subscribeObserver(viewer, true));
-            Assert.Equal(new string[] { "status Waiting", "error ", "start", "count 3", "directory \\a" }, viewer.calls.ToArray());
+            Assert.Equal(new string[] { "status Waiting", "error ", "start", "count 3", "directory \\a" }, viewer.waitFor(5));
             list.copyingFile("x.html", "new");
             list.complete();
+            Assert.Equal(7, viewer.waitFor(7).Length);
             CORBA.unsubscribeObserver();
             list.changeStatus("after");
-            Assert.Equal(new string[] { "copy x.html", "complete" }, viewer.calls.GetRange(5, viewer.calls.Count - 5).ToArray());
+            Assert.Equal(new string[] { "copy x.html", "complete" }, viewer.waitFor(8).Skip(5).ToArray());
 
             CORBA.getUpdateNotification().startingUpdate();
             CORBA.getUpdateNotification().finishedUpdate();

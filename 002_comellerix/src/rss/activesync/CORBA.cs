@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Serialization.Formatters;
+using System.Threading;
 using log4net;
 
 namespace com.ellerix.rss.activesync {
@@ -24,10 +26,18 @@ namespace com.ellerix.rss.activesync {
         private static ClientSynchronizationObserver subscribed = null;
 
         /// <summary>
-        /// Passes the calls of the service on to an observer of this process.
+        /// Passes the calls of the service on to an observer of this process, in order, on a
+        /// thread of its own: the service's call returns at once, so it never waits for a window
+        /// of this process that may itself be waiting for the service, as during the replay. When
+        /// the subscriber has a synchronization context, such as a window's, the calls run
+        /// through it.
         /// </summary>
         class ClientSynchronizationObserver : MarshalByRefObject, RSSSynchronization.SynchronizationObserver {
+            private delegate void Call();
+
             private SynchronizationObserver observer;
+            private Queue<Call> calls = new Queue<Call>();
+            private SynchronizationContext context = SynchronizationContext.Current;
 
             public ClientSynchronizationObserver(SynchronizationObserver observer) {
                 this.observer = observer;
@@ -38,15 +48,49 @@ namespace com.ellerix.rss.activesync {
                 return null;
             }
 
-            public void changeStatus(string status) { observer.changeStatus(status); }
-            public void start() { observer.start(); }
-            public void setLastError(string error) { observer.setLastError(error); }
-            public void setDirectoryCount(int count) { observer.setDirectoryCount(count); }
-            public void processingDirectory(string name) { observer.processingDirectory(name); }
-            public void copyingFile(string name, string reason) { observer.copyingFile(name, reason); }
-            public void removingFile(string file) { observer.removingFile(file); }
-            public void removingDirectory(string directory) { observer.removingDirectory(directory); }
-            public void complete() { observer.complete(); }
+            private void send(Call call) {
+                lock (calls) {
+                    calls.Enqueue(call);
+                    if (calls.Count == 1) {
+                        ThreadPool.QueueUserWorkItem(new WaitCallback(deliver));
+                    }
+                }
+            }
+
+            private void deliver(object state) {
+                for (;;) {
+                    Call call;
+
+                    lock (calls) {
+                        call = calls.Peek();
+                    }
+                    try {
+                        if (context == null) {
+                            call();
+                        } else {
+                            context.Send(delegate(object o) { call(); }, null);
+                        }
+                    } catch (Exception e) {
+                        log.Warn("Observer failed: " + e.Message, e);
+                    }
+                    lock (calls) {
+                        calls.Dequeue();
+                        if (calls.Count == 0) {
+                            return;
+                        }
+                    }
+                }
+            }
+
+            public void changeStatus(string status) { send(delegate() { observer.changeStatus(status); }); }
+            public void start() { send(delegate() { observer.start(); }); }
+            public void setLastError(string error) { send(delegate() { observer.setLastError(error); }); }
+            public void setDirectoryCount(int count) { send(delegate() { observer.setDirectoryCount(count); }); }
+            public void processingDirectory(string name) { send(delegate() { observer.processingDirectory(name); }); }
+            public void copyingFile(string name, string reason) { send(delegate() { observer.copyingFile(name, reason); }); }
+            public void removingFile(string file) { send(delegate() { observer.removingFile(file); }); }
+            public void removingDirectory(string directory) { send(delegate() { observer.removingDirectory(directory); }); }
+            public void complete() { send(delegate() { observer.complete(); }); }
         }
 
         /// <summary>

@@ -29,9 +29,13 @@ namespace com.ellerix.rss.activesync {
             }
         }
 
+        /// <summary>
+        /// Compares references only: asking a remote observer whether it equals another would
+        /// call that observer, which may be gone.
+        /// </summary>
         public void unsubscribe(SynchronizationObserver observer) {
             lock (this) {
-                subscribers.Remove(observer);
+                subscribers.RemoveAll(delegate(SynchronizationObserver o) { return Object.ReferenceEquals(o, observer); });
             }
         }
 
@@ -44,7 +48,7 @@ namespace com.ellerix.rss.activesync {
                         e(observer);
                     } catch (Exception ex) {
                         log.Warn("Dropping an observer that failed: " + ex.Message, ex);
-                        subscribers.Remove(observer);
+                        unsubscribe(observer);
                     }
                 }
             }
