@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 using com.ellerix.feeds;
@@ -129,12 +128,10 @@ namespace tests {
 
         [Fact]
         public void updaterRefusesAnUnknownArgument() {
-            Process process = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RSSUpdate.exe"), "--bogus") {
-                UseShellExecute = false, RedirectStandardOutput = true });
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
+            int exitCode;
+            string output = Setup.runProgram("RSSUpdate.exe", "--bogus", out exitCode);
 
-            Assert.Equal(1, process.ExitCode);
+            Assert.Equal(1, exitCode);
             Assert.Contains("Invalid command line argument: --bogus", output);
         }
     }

@@ -23,6 +23,19 @@ namespace tests {
             return working;
         }
 
+        /// <summary>
+        /// Runs a program of the output folder and returns what it wrote to standard output.
+        /// </summary>
+        public static string runProgram(string program, string arguments, out int exitCode) {
+            System.Diagnostics.Process process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program), arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = process.StandardOutput.ReadToEnd();
+
+            process.WaitForExit();
+            exitCode = process.ExitCode;
+            return output;
+        }
+
         public static string temporaryDirectory() {
             string dir = Path.Combine(Path.GetTempPath(), "rss-test-" + Guid.NewGuid().ToString("N"));
 

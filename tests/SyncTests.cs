@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -81,12 +80,10 @@ namespace tests {
 
         [Fact]
         public void syncServiceRefusesAnUnknownOption() {
-            Process process = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RSSSyncService.exe"), "-bogus") {
-                UseShellExecute = false, RedirectStandardOutput = true });
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
+            int exitCode;
+            string output = Setup.runProgram("RSSSyncService.exe", "-bogus", out exitCode);
 
-            Assert.Equal(1, process.ExitCode);
+            Assert.Equal(1, exitCode);
             Assert.Contains("Unknown option: -bogus", output);
         }
     }
