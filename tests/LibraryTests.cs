@@ -39,7 +39,6 @@ namespace tests {
             Assert.Equal("/C:\\x.opml", new URL("file:///" + "C:\\x.opml").getPath());
             URL url = new URL("HTTP://Example.COM:8080/a/b.html?q=1#top");
             Assert.Equal("example.com", url.getHost());
-            Assert.Equal(8080, url.getPort());
             Assert.Equal(new URL("http://example.com:8080/a/b.html?q=1#top"), url);
             Assert.Throws<MalformedURLException>(() => new URL("example.com/feed"));
             Assert.Throws<MalformedURLException>(() => new URL("http://example.com:x/"));

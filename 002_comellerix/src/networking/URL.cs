@@ -72,15 +72,11 @@ namespace com.ellerix.networking {
             return true;
         }
 
-        public String getProtocol() { return scheme; }
         public String getHost() { return host; }
-        public int getPort() { return port; }
         /// <summary>
         /// Empty when the URL names only a host, e.g. "http://example.com".
         /// </summary>
         public String getPath() { return path; }
-        public String getQuery() { return query; }
-        public String getRef() { return reference; }
 
         private String getAuthority() {
             return scheme + "://" + host + (port == -1 ? "" : ":" + port);
