@@ -136,7 +136,7 @@ namespace com.ellerix.rss.activesync
             try
             {
                 System.Diagnostics.Process process = new System.Diagnostics.Process();
-                process.StartInfo.FileName = Application.StartupPath + "\\ReallySimpleSnagger.exe";
+                process.StartInfo.FileName = System.IO.Path.Combine(Application.StartupPath, "ReallySimpleSnagger.exe");
                 process.StartInfo.Arguments = "";
                 process.Start();            
             }
