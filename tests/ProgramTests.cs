@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -59,6 +60,42 @@ namespace tests {
             Assert.Equal(5000, RSSConfig.getHttpTimeout());
             Assert.Equal("Warn", RSSConfig.getLoggingLevel());
             Assert.NotNull(Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Run").GetValue("ReallySimpleSnaggerActiveSyncService"));
+        }
+
+        [Fact]
+        public void deviceDirectoryChooserNestsEachDirectoryUnderItsOwnParent() {
+            string device = Setup.temporaryDirectory();
+            System.IO.Directory.CreateDirectory(Path.Combine(device, "Foo", "Sub"));
+            System.IO.Directory.CreateDirectory(Path.Combine(device, "FooBar"));
+            Environment.SetEnvironmentVariable("RAPI_DEVICE_ROOT", device);
+            try {
+                TreeNode root = new RAPIFileSelector("\\FooBar").Controls.OfType<TreeView>().First().Nodes[0];
+
+                Assert.Equal(new[] { "Foo", "FooBar" }, root.Nodes.Cast<TreeNode>().Select(node => node.Text));
+                Assert.Equal("\\Foo\\Sub", root.Nodes[0].Nodes[0].ToolTipText);
+            } finally {
+                Environment.SetEnvironmentVariable("RAPI_DEVICE_ROOT", null);
+            }
+        }
+
+        [Fact]
+        public void aFailedUpdateLeavesTheWindowRunningAndShownAgain() {
+            string working = Setup.initialize();
+            System.IO.File.Delete(Path.Combine(working, "Sites.xml"));
+            System.IO.Directory.CreateDirectory(Path.Combine(working, "index.html"));
+            ReallySimpleSnagger window = new ReallySimpleSnagger();
+            try {
+                window.Show();
+                window.Controls.OfType<Button>().First(button => button.Text == "&Update").PerformClick();
+                DateTime until = DateTime.Now.AddSeconds(20);
+                while (!window.Visible && DateTime.Now < until) {
+                    Application.DoEvents();
+                }
+                Assert.True(window.Visible);
+            } finally {
+                window.Dispose();
+                System.IO.Directory.Delete(Path.Combine(working, "index.html"));
+            }
         }
     }
 }

@@ -3,9 +3,10 @@ using Microsoft.Win32;
 
 namespace com.ellerix.rss {
     /// <summary>
-    /// Registers the ActiveSync service so that it is started when the user logs in.
+    /// Registers the ActiveSync service so that it is started when the user logs in. Dispose closes
+    /// the startup key.
     /// </summary>
-    class ActiveSyncInstaller {
+    class ActiveSyncInstaller : IDisposable {
         private const string StartupKey = "Software\\Microsoft\\Windows\\CurrentVersion\\Run";
         private const string ActiveSyncService = "ReallySimpleSnaggerActiveSyncService";
         private const string ActiveSyncServiceApp = "RSSSyncService.exe";
@@ -53,6 +54,10 @@ namespace com.ellerix.rss {
         /// </summary>
         public void uninstall() {
             key.DeleteValue(ActiveSyncService);
+        }
+
+        public void Dispose() {
+            key.Close();
         }
     }
 }

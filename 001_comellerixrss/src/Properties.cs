@@ -52,7 +52,9 @@ namespace com.ellerix.rss {
             indexDescriptions_CheckedChanged(null, null);
             httpTimeout.Value = (decimal)Math.Max(RSSConfig.getHttpTimeout(), 1000);
             loggingLevel.SelectedIndex = Math.Max(loggingLevel.Items.IndexOf(RSSConfig.getLoggingLevel()), 0);
-            activeSync.Checked = new ActiveSyncInstaller().isInstalled();
+            using (ActiveSyncInstaller installer = new ActiveSyncInstaller()) {
+                activeSync.Checked = installer.isInstalled();
+            }
         }
 
         private void addRow(string label, Control control, int width) {
@@ -164,11 +166,12 @@ namespace com.ellerix.rss {
                 RSSConfig.setDescriptionInIndex(desc);
                 RSSConfig.setHttpTimeout((int)httpTimeout.Value);
                 RSSConfig.setLoggingLevel((string)loggingLevel.SelectedItem);
-                ActiveSyncInstaller installer = new ActiveSyncInstaller();
-                if (activeSync.Checked && !installer.isInstalled()) {
-                    installer.install();
-                } else if (!activeSync.Checked && installer.isInstalled()) {
-                    installer.uninstall();
+                using (ActiveSyncInstaller installer = new ActiveSyncInstaller()) {
+                    if (activeSync.Checked && !installer.isInstalled()) {
+                        installer.install();
+                    } else if (!activeSync.Checked && installer.isInstalled()) {
+                        installer.uninstall();
+                    }
                 }
             } catch (Exception ex) {
                 log.Error("Unable to store the properties: " + ex.Message, ex);

@@ -123,6 +123,8 @@ namespace com.ellerix.rss
 			}
 
 			List<Directory> dirs = DirectoryMakerUtilities.sort(RAPIDirectoryMaker.makeListing(rapi,""));
+			rapi.Disconnect();
+			rapi.Dispose();
 			if(dirs.Count != 0)
 			{
 				Stack<TreeNode> stack = new Stack<TreeNode>();
@@ -138,13 +140,14 @@ namespace com.ellerix.rss
 				{
 					TreeNode last = null;
 
-					// Pop back up the tree until the node whose full path prefixes this directory,
-					// which relies on the sorted listing putting every parent before its children.
+					// Pop back up the tree until the root or the node whose full path and a separator
+					// prefix this directory, which relies on the sorted listing putting every parent
+					// before its children.
 					do
 					{
 						last = stack.Pop();
 					}
-					while(!d.getDirectory().StartsWith(last.ToolTipText));
+					while(last != baseNode && !d.getDirectory().StartsWith(last.ToolTipText + "\\"));
 
 					// Strip the parent path and any leading separator so the node shows only its
 					// own name.

@@ -533,15 +533,18 @@ namespace com.ellerix.rss {
         /// Update the feeds
         /// </summary>
         private void update() {
-            // This runs on the worker thread. The finally block restores the form and clears vp
-            // even if sites.update throws. Without it the window would stay hidden and every later
-            // update would be refused.
+            // This runs on the worker thread. A failure is logged here, as an exception escaping
+            // the worker thread would end the program. The finally block restores the form and
+            // clears vp even if sites.update throws. Without it the window would stay hidden and
+            // every later update would be refused.
             try {
                 MultiUpdateProgress mup = new MultiUpdateProgress();
                 mup.add( vp );
                 mup.add( new LogUpdate() );
 
                 sites.update( mup );
+            } catch ( Exception e ) {
+                log.Error( "Unable to update the sites: " + e.Message, e );
             } finally {
                 cleanUpdate();
             }
