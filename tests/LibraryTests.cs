@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using Xunit;
 using com.ellerix.css;
+using com.ellerix.engine;
 using com.ellerix.feeds;
 using com.ellerix.html;
 using com.ellerix.networking;
@@ -29,6 +30,23 @@ namespace tests {
             Assert.Equal("blue", css.getRules()[0].getProperty("color").getValue());
             string written = css.toCSS();
             Assert.Equal(written, new CSS(written).toCSS());
+        }
+
+        [Fact]
+        public void keepsQuotedDelimitersEscapesAndTheLastBlockWhole() {
+            CSS css = new CSS("@import \"a;b.css\";\n@foo bar;\np { content: \"}\" }\n.a\\;b { color: red }\n"
+                + "\\31 { color: blue }\n@page{ margin: 1in }\n@media screen { p { color: red } }");
+
+            Assert.Equal("a;b.css", ((AtImport)css.getAtRules()[0]).getURL());
+            Assert.True(((AtImport)css.getAtRules()[0]).hasMedium("print"));
+            Assert.Equal("\"}\"", css.getRules()[0].getProperty("content").getValue());
+            Assert.Equal(".a\\;b", css.getRules()[1].getSelectors().at(0));
+            Assert.Equal("\\31", css.getRules()[2].getSelectors().at(0));
+            Assert.Equal("1in", ((AtPage)css.getAtRules()[2]).getProperty("margin").getValue());
+            Assert.True(((AtMedia)css.getAtRules()[3]).hasMedium("screen"));
+            Assert.StartsWith("@import url(a;b.css);@foo bar;@page {", css.toCSS());
+            Assert.Single(new CSS("p { color: red }\\").getRules());
+            Assert.Equal("one|\ntwo", StringList.makeList("one\n\n\ntwo", "\n\n", false).ToString("|"));
         }
     }
 
@@ -92,6 +110,7 @@ namespace tests {
                 CredentialList.getInstance().add(login, new NetworkCredential("joe", "secret"));
 
                 Assert.Equal("joe:secret", HTTP.create(null, new URL("http://127.0.0.1:" + port + "/private/feed.xml")).get());
+                Assert.Equal("joe:secret", System.Text.Encoding.UTF8.GetString(HTTP.create(null, new URL("http://127.0.0.1:" + port + "/private/1.mp3")).getBinary()));
                 Exception e = Assert.ThrowsAny<Exception>(() => HTTP.create(null, new URL("http://127.0.0.1:" + port + "/public/feed.xml")).get());
                 Assert.Contains("/public/feed.xml", e.Message);
             } finally {
@@ -131,7 +150,10 @@ namespace tests {
             string file = Path.Combine(Setup.temporaryDirectory(), "page.txt");
             System.IO.File.WriteAllText(file, "<p>\nhello</p>");
 
-            Assert.Equal("<p>hello</p>", HTTP.create(null, new URL("file:///" + file)).get());
+            Assert.Equal("<p>\nhello</p>\n", HTTP.create(null, new URL("file:///" + file)).get());
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read)) {
+                Assert.Equal("<p>\nhello</p>", System.Text.Encoding.UTF8.GetString(HTTP.create(null, new URL("file:///" + file)).getBinary()));
+            }
             Exception e = Assert.ThrowsAny<Exception>(() => HTTP.create(null, new URL("file:///" + file + ".missing")).get());
             Assert.Contains("page.txt.missing", e.Message);
         }

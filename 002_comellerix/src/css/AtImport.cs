@@ -75,8 +75,8 @@ namespace com.ellerix.css
         /// </summary>
         public bool hasMedium(string medium)
         {
-            // An import listing "all" applies to every medium regardless of the argument.
-            if (media.findIgnoreCase("all") != -1)
+            // An import listing no media or "all" applies to every medium regardless of the argument.
+            if (media.size() == 0 || media.findIgnoreCase("all") != -1)
             {
                 return true;
             }

@@ -49,7 +49,7 @@ namespace com.ellerix.css
             }
 
             // Whitespace
-            if (end != length && data[end - 1] != '{')
+            if (end != length && (end == 0 || data[end - 1] != '{'))
             {
                 pos = CSS.advanceString(data, end, length, true);
             }

@@ -49,7 +49,6 @@ namespace com.ellerix.css {
 					// End landing exactly on the length means the last statement ran to the end of
 					// the input; the loop stops after handling it.
 					if (end == length) {
-						end--;
 						endReached = true;
 					}
 					string command = data.Substring(character, end - character);
@@ -72,7 +71,7 @@ namespace com.ellerix.css {
 							} else if (command.StartsWith("@charset")) {
 								atRules.Add(new AtCharset(command.Substring(8)));
 							} else {
-								atRules.Add(new AtUnknown(command));
+								atRules.Add(new AtUnknown(data.Substring(character, end - character)));
 							}
 						} else {
 							rules.Add(new Rule(command));
@@ -141,7 +140,7 @@ namespace com.ellerix.css {
 					}
 					startAt++;
 				}	else if (!inComment) {
-					if (c == '\"') {
+					if (c == '\"' && !inSingleQuote) {
 						// A quote preceded by a backslash is escaped and does not open or close a
 						// string.
 						if (prev != '\\') {
@@ -155,7 +154,7 @@ namespace com.ellerix.css {
 								inDoubleQuote = false;
 							}
 						}
-					} else if (c == '\'') {
+					} else if (c == '\'' && !inDoubleQuote) {
 						if (prev != '\\') {
 							if (!inSingleQuote) {
 								if (whitespace) {
@@ -167,6 +166,8 @@ namespace com.ellerix.css {
 								inSingleQuote = false;
 							}
 						}
+					} else if (endOfNextBlock && (inDoubleQuote || inSingleQuote)) {
+						// Braces and semicolons inside quotes neither open, close nor end a block.
 					} else {
 						if (endOfNextBlock && c == '{') {
 							brackets++;
@@ -210,14 +211,16 @@ namespace com.ellerix.css {
 									}
                 }
                 
-								if (c == '\\') {
-									// Consumes up to six characters of an escape, stopping at
-									// whitespace.
-									for (int hexDigits=0; (hexDigits < 6) && (startAt < length); startAt++, hexDigits++) {
-										if (char.IsWhiteSpace(str[startAt])) {
+								if ((c == '\\') && (!whitespace)) {
+									// Consumes up to six hex digits of an escape, or else the one
+									// character it escapes, leaving startAt on the last one taken.
+									for (int hexDigits=0; (hexDigits < 6) && (startAt + 1 < length); startAt++, hexDigits++) {
+										if (!Uri.IsHexDigit(str[startAt + 1])) {
+											if (hexDigits == 0) {
+												startAt++;
+											}
 											break;
 										}
-										char.IsLetterOrDigit(str[startAt]);
 									}
 								} else {
 									if ((! endOfNextBlock) && (char.IsWhiteSpace(c) != whitespace)) {

@@ -133,9 +133,9 @@ namespace com.ellerix.css
             // Total size of css
             int length = declarations.Length;
 
-            // Tracks names already seen so a later declaration of the same name replaces the
-            // earlier one.
-            SortedDictionary<string, Property> ruleSet = new SortedDictionary<string, Property>();
+            // Tracks names already seen, in any case, so a later declaration of the same name
+            // replaces the earlier one.
+            SortedDictionary<string, Property> ruleSet = new SortedDictionary<string, Property>(StringComparer.OrdinalIgnoreCase);
             List<Property> set = new List<Property>();
 
             // Whitespace

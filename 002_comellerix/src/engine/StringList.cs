@@ -183,15 +183,15 @@ namespace com.ellerix.engine {
 		}
 		public static StringList makeList(String str, String separator) { return makeList(str, separator, true); }
 		/// <summary>
-		/// As the char version. A match found inside the previous separator could yield a negative
-		/// length when the separator is longer than one character.
+		/// As the char version. The next match is looked for after the previous separator, so
+		/// separators never overlap.
 		/// </summary>
 		public static StringList makeList(String str, String separateBy, Boolean trim) {
 			StringList list = new StringList();
 			int start = 0, index = -1, strlen = str.Length, chlen = separateBy.Length;
 
 			while (index != strlen) {
-				index = str.IndexOf(separateBy, index + 1);
+				index = str.IndexOf(separateBy, start);
 				if (index == -1) {
 					index = strlen;
 				}

@@ -40,8 +40,7 @@ namespace com.ellerix.networking {
                     }
 
                     StringBuilder builder = new StringBuilder();
-                    // Newlines are not appended again, so the returned text has its lines run
-                    // together.
+                    // Each line is given back its newline, so tokens on either side stay apart.
                     using (StreamReader reader = new StreamReader(normalizePath())) {
                         for (; ; ) {
                             string line = reader.ReadLine();
@@ -49,7 +48,7 @@ namespace com.ellerix.networking {
                             if (line == null) {
                                 break;
                             }
-                            builder.Append(line);
+                            builder.Append(line).Append('\n');
                         }
                     }
                     return builder.ToString();
@@ -69,7 +68,7 @@ namespace com.ellerix.networking {
                         // Address holds the address after any redirect; getActualURL reads it, so
                         // it has no value before a successful call.
                         location = httpRqst.Address.ToString();
-                        {
+                        using (response) {
                             Stream respBody = response.GetResponseStream();
                             {
                                 // The body is always decoded as UTF-8, whatever charset the
@@ -122,7 +121,7 @@ namespace com.ellerix.networking {
                     if (fileRqst == null) {
                         throw new IOException("Unknown object type: " + rqst.GetType());
                     }
-                    using (FileStream fs = new FileStream(normalizePath(), FileMode.Open)) {
+                    using (FileStream fs = new FileStream(normalizePath(), FileMode.Open, FileAccess.Read)) {
                         using (MemoryStream stream = new MemoryStream()) {
                             byte[] bytes = new byte[32768];
 
@@ -141,9 +140,11 @@ namespace com.ellerix.networking {
                 HttpRequestCachePolicy policy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
                 httpRqst.CachePolicy = policy;
                 httpRqst.Timeout = defaultTimeout;
+                if (credentials != null) {
+                    httpRqst.Credentials = credentials;
+                }
 
-                // No login is attached here, unlike in get, and the client's default redirect
-                // handling applies.
+                // The client's default redirect handling applies.
                 WebResponse response = httpRqst.GetResponse();
                 location = httpRqst.Address.ToString();
                 Stream respBody = response.GetResponseStream();
@@ -151,6 +152,7 @@ namespace com.ellerix.networking {
                 long length = response.ContentLength;
                 // A negative length means it is not sent; the body is then read until it ends.
                 // Otherwise the body is read as it arrives, up to the announced length.
+                using (response)
                 using (MemoryStream stream = new MemoryStream()) {
                     byte[] bytes = new byte[32768];
 

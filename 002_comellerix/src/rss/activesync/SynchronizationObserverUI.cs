@@ -26,8 +26,8 @@ namespace com.ellerix.rss.activesync
         private delegate void startCallback();
 
         /// <summary>
-        /// Both flags are fixed for the life of the form; they are only read in OnLoad and
-        /// OnClosing.
+        /// Both flags are fixed for the life of the form, but for a failed subscription, which lets
+        /// it close; they are only read in OnLoad and OnClosing.
         /// </summary>
         public SynchronizationObserverUI(bool corba, bool canClose)
         {
@@ -43,8 +43,8 @@ namespace com.ellerix.rss.activesync
 
             if (corba)
             {
-                // A false result means no subscription was made, so the form closes at once
-                // instead of showing stale fields.
+                // A false result means no subscription was made, so the form closes at once, even
+                // one that otherwise only hides, instead of showing stale fields.
                 bool status = com.ellerix.rss.activesync.CORBA.subscribeObserver(this, true);
 
                 if (!status)
@@ -52,6 +52,7 @@ namespace com.ellerix.rss.activesync
                     MessageBox.Show("Unable to connect to the service; it may not be running at this time.",
                         "Unable to connect.", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
+                    canClose = true;
                     Close();
                 }
             }
