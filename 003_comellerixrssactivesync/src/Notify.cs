@@ -113,16 +113,17 @@ namespace com.ellerix.rss.activesync
             {
                 System.Windows.Forms.MessageBox.Show("Error: "+e.Message, "Error", 
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
-                System.Environment.Exit(0);
+                System.Environment.Exit(1);
             }
         }
 
         /// <summary>
-        /// Releases the stop semaphore so the sync thread can shut down the sink, then exits
-        /// without waiting for it.
+        /// Takes the icon out of the tray, releases the stop semaphore so the sync thread can shut
+        /// down the sink, then exits without waiting for it.
         /// </summary>
         private void closeToolStripMenuItem_Click(object sender, EventArgs e)
         {
+            this.notifyIcon.Dispose();
             this.sync.stopService();
             System.Environment.Exit(0);
         }

@@ -69,11 +69,13 @@ namespace com.ellerix.rss.activesync
         /// </summary>
         private void runRealService()
         {
-            Process process = new Process();
-            process.StartInfo.FileName = typeof(RSSActiveSyncService).Assembly.Location;
-            process.StartInfo.Arguments = "-daemon";
-            process.Start(); 
-            process.WaitForExit();
+            using (Process process = new Process())
+            {
+                process.StartInfo.FileName = typeof(RSSActiveSyncService).Assembly.Location;
+                process.StartInfo.Arguments = "-daemon";
+                process.Start(); 
+                process.WaitForExit();
+            }
         }
 
 		// Stop this service.

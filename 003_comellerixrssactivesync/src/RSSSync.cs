@@ -14,9 +14,9 @@ namespace com.ellerix.rss.activesync
     public class SinkNotification : UpdateNotification
     {
         /// <summary>
-        /// One hour in milliseconds, for example 60 × 60 × 1000 = 3,600,000 × 10.
+        /// One hour in milliseconds: 60 × 60 × 1000 = 3,600,000.
         /// </summary>
-        private const int UpdateTimeout = 36000000;
+        private const int UpdateTimeout = 3600000;
 
         private RAPISyncer sync;
         private bool serviceActive;
