@@ -82,6 +82,7 @@ namespace tests {
         public void aFailedUpdateLeavesTheWindowRunningAndShownAgain() {
             string working = Setup.initialize();
             System.IO.File.Delete(Path.Combine(working, "Sites.xml"));
+            System.IO.File.Delete(Path.Combine(working, "index.html"));
             System.IO.Directory.CreateDirectory(Path.Combine(working, "index.html"));
             ReallySimpleSnagger window = new ReallySimpleSnagger();
             try {
