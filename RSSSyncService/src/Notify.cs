@@ -18,10 +18,10 @@ namespace com.ellerix.rss.activesync
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Notify));
             this.notifyIcon = new System.Windows.Forms.NotifyIcon(this.components);
             this.notifyContextMenu = new System.Windows.Forms.ContextMenu();
-            this.showRSSToolStripMenuItem = new System.Windows.Forms.MenuItem();
-            this.showStatusToolStripMenuItem = new System.Windows.Forms.MenuItem();
+            this.showRSSMenuItem = new System.Windows.Forms.MenuItem();
+            this.showStatusMenuItem = new System.Windows.Forms.MenuItem();
             this.syncNowMenuItem = new System.Windows.Forms.MenuItem();
-            this.closeToolStripMenuItem = new System.Windows.Forms.MenuItem();
+            this.closeMenuItem = new System.Windows.Forms.MenuItem();
             this.notifyIcon.BalloonTipText = "ReallySimpleSnagger ActiveSync Service";
             this.notifyIcon.BalloonTipTitle = "ReallySimpleSnagger ActiveSync Service";
             this.notifyIcon.Icon = ((System.Drawing.Icon)(resources.GetObject("notifyIcon.Icon")));
@@ -29,24 +29,24 @@ namespace com.ellerix.rss.activesync
             this.notifyIcon.Visible = true;
 
             this.notifyContextMenu.MenuItems.AddRange(
-                new System.Windows.Forms.MenuItem[] {this.showRSSToolStripMenuItem, this.showStatusToolStripMenuItem, this.syncNowMenuItem, this.closeToolStripMenuItem});
+                new System.Windows.Forms.MenuItem[] {this.showRSSMenuItem, this.showStatusMenuItem, this.syncNowMenuItem, this.closeMenuItem});
 
-            this.showRSSToolStripMenuItem.DefaultItem = true;
-            this.showRSSToolStripMenuItem.Index = 0;
-            this.showRSSToolStripMenuItem.Text = "Show &ReallySimpleSnagger";
-            this.showRSSToolStripMenuItem.Click += new System.EventHandler(this.showRSSToolStripMenuItem_Click);
+            this.showRSSMenuItem.DefaultItem = true;
+            this.showRSSMenuItem.Index = 0;
+            this.showRSSMenuItem.Text = "Show &ReallySimpleSnagger";
+            this.showRSSMenuItem.Click += new System.EventHandler(this.showRSSMenuItem_Click);
 
-            this.showStatusToolStripMenuItem.Index = 1;
-            this.showStatusToolStripMenuItem.Text = "Show Sync &Status";
-            this.showStatusToolStripMenuItem.Click += new System.EventHandler(this.showStatusToolStripMenuItem_Click);
+            this.showStatusMenuItem.Index = 1;
+            this.showStatusMenuItem.Text = "Show Sync &Status";
+            this.showStatusMenuItem.Click += new System.EventHandler(this.showStatusMenuItem_Click);
 
             this.syncNowMenuItem.Index = 2;
             this.syncNowMenuItem.Text = "Synchronize &Now";
             this.syncNowMenuItem.Click += new System.EventHandler(this.syncNowMenuItem_Click);
 
-            this.closeToolStripMenuItem.Index = 3;
-            this.closeToolStripMenuItem.Text = "&Close";
-            this.closeToolStripMenuItem.Click += new System.EventHandler(this.closeToolStripMenuItem_Click);
+            this.closeMenuItem.Index = 3;
+            this.closeMenuItem.Text = "&Close";
+            this.closeMenuItem.Click += new System.EventHandler(this.closeMenuItem_Click);
         }
         private String lastSync = "";
 
@@ -96,7 +96,7 @@ namespace com.ellerix.rss.activesync
 
         private void notifyIcon_DoubleClick(object sender, EventArgs e)
         {
-            this.showRSSToolStripMenuItem_Click(sender, e);
+            this.showRSSMenuItem_Click(sender, e);
         }
 
         /// <summary>
@@ -121,18 +121,18 @@ namespace com.ellerix.rss.activesync
         /// Takes the icon out of the tray, releases the stop semaphore so the sync thread can shut
         /// down the sink, then exits without waiting for it.
         /// </summary>
-        private void closeToolStripMenuItem_Click(object sender, EventArgs e)
+        private void closeMenuItem_Click(object sender, EventArgs e)
         {
             this.notifyIcon.Dispose();
             this.sync.stopService();
             System.Environment.Exit(0);
         }
-        private void showStatusToolStripMenuItem_Click(object sender, EventArgs e)
+        private void showStatusMenuItem_Click(object sender, EventArgs e)
         {
             ((Control)this.syncObserver).Show();
         }
 
-        private void showRSSToolStripMenuItem_Click(object sender, EventArgs e)
+        private void showRSSMenuItem_Click(object sender, EventArgs e)
         {
             try
             {
@@ -236,11 +236,11 @@ namespace com.ellerix.rss.activesync
 
         private ContextMenu notifyContextMenu;
 
-        private MenuItem showStatusToolStripMenuItem;
+        private MenuItem showStatusMenuItem;
 
-        private MenuItem showRSSToolStripMenuItem;
+        private MenuItem showRSSMenuItem;
 
-        private MenuItem closeToolStripMenuItem;
+        private MenuItem closeMenuItem;
 
         private MenuItem syncNowMenuItem;
 

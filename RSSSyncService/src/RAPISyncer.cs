@@ -148,12 +148,10 @@ namespace com.ellerix.rss.activesync
                         observer.processingDirectory(directory.getDirectory());
                         this.checkForStop();
                         String directoryToCheck = DirectoryMakerUtilities.normalizeDirectory(systemDirectory, directory.getDirectory());
-                        // This local hides the deviceDirectory field; this.deviceDirectory below
-                        // still refers to the configured root.
-                        Directory deviceDirectory = DirectoryMakerUtilities.getDirectory(deviceList,
+                        Directory onDevice = DirectoryMakerUtilities.getDirectory(deviceList,
                             (this.deviceDirectory + directoryToCheck));
 
-                        if (deviceDirectory == null)
+                        if (onDevice == null)
                         {
                             String createDirectory = this.deviceDirectory + directoryToCheck;
                             log.Info("Creating directory on device: " + createDirectory);
@@ -169,7 +167,7 @@ namespace com.ellerix.rss.activesync
                             }
                             // A freshly created directory is treated as empty, so every file in it
                             // is copied.
-                            deviceDirectory = new Directory(directoryToCheck, new List<File>());
+                            onDevice = new Directory(directoryToCheck, new List<File>());
                         }
 
                         // Sites.xml at the root of the working directory is never copied. The
@@ -180,7 +178,7 @@ namespace com.ellerix.rss.activesync
                         {
                             this.checkForStop();
 
-                            File deviceFile = DirectoryMakerUtilities.getFile(deviceDirectory,
+                            File deviceFile = DirectoryMakerUtilities.getFile(onDevice,
                                 (this.deviceDirectory + DirectoryMakerUtilities.normalizeDirectory(systemDirectory, file.getFilename())));
 
                             bool copyFile = false;
@@ -200,8 +198,8 @@ namespace com.ellerix.rss.activesync
                                     // 100.9 seconds becomes 100 - 1 = 99, so a device copy at 99
                                     // or later is left alone. This absorbs rounding between the
                                     // desktop and device file systems.
-                                    long deviceTime = deviceFile.getLastModified().ToFileTimeUtc() / 10000000;
-                                    long fileTime = (file.getLastModified().ToFileTimeUtc() / 10000000) - 1;
+                                    long deviceTime = deviceFile.getLastModified().ToFileTimeUtc() / TimeSpan.TicksPerSecond;
+                                    long fileTime = (file.getLastModified().ToFileTimeUtc() / TimeSpan.TicksPerSecond) - 1;
 
 
                                     if (deviceTime < fileTime)
@@ -253,13 +251,12 @@ namespace com.ellerix.rss.activesync
                         observer.processingDirectory(directory.getDirectory());
                         this.checkForStop();
                         String directoryToCheck = DirectoryMakerUtilities.normalizeDirectory(this.deviceDirectory, directory.getDirectory());
-                        // This local hides the systemDirectory field as well.
-                        Directory systemDirectory = DirectoryMakerUtilities.getDirectory(systemList,
+                        Directory onSystem = DirectoryMakerUtilities.getDirectory(systemList,
                             (this.systemDirectory + directoryToCheck));
 
                         String completeDirName = directory.getDirectory();
 
-                        if (systemDirectory == null)
+                        if (onSystem == null)
                         {
                             log.Info("Removing directory " + this.deviceDirectory + "\\" + directory.getDirectory() + " because it is no longer referenced on the system.");
 
@@ -302,7 +299,7 @@ namespace com.ellerix.rss.activesync
 
                                 String checkFileName = file.getFilename();
                                 String checkFileNameLower = checkFileName.ToLower();
-                                foreach (File sysFile in systemDirectory.getFiles())
+                                foreach (File sysFile in onSystem.getFiles())
                                 {
                                     String filecompare = this.deviceDirectory + DirectoryMakerUtilities.normalizeDirectory(this.systemDirectory, sysFile.getFilename());
 

@@ -37,11 +37,11 @@ namespace com.ellerix.updates {
                 // Configuration must be initialized before Sites is constructed.
                 RSSConfig.initialize("RSSUpdate");
 
-				Sites rssFeed = new Sites();
+				Sites sites = new Sites();
 				if (validateOnly)
 				{
                     log.Info("Starting reference verification");
-					rssFeed.verifyReferencesAgainstDisk();
+					sites.verifyReferencesAgainstDisk();
                 }
                 else
                 {
@@ -49,7 +49,7 @@ namespace com.ellerix.updates {
                     MultiUpdateProgress mup = new MultiUpdateProgress();
                     mup.add(new ConsoleUpdate());
                     mup.add(new LogUpdate());
-                    rssFeed.update(mup);
+                    sites.update(mup);
                 }
             }
 			catch (Exception e) {

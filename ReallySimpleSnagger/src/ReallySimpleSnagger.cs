@@ -52,15 +52,15 @@ namespace com.ellerix.rss {
         private System.Windows.Forms.MenuItem menuItemHelpWeb;
         private System.Windows.Forms.MenuItem menuItemSeparator2;
         private System.Windows.Forms.MenuItem menuItemProperties;
-        private System.Windows.Forms.MenuItem menuItem2;
+        private System.Windows.Forms.MenuItem menuItemOPMLSeparator;
         private System.Windows.Forms.MenuItem menuItemImportOPML;
         private System.Windows.Forms.MenuItem menuItemExportOPML;
         private System.Windows.Forms.OpenFileDialog opmlImportFileDialog;
         private System.Windows.Forms.SaveFileDialog opmlExportFileDialog;
-        private System.Windows.Forms.MenuItem menuItem1;
+        private System.Windows.Forms.MenuItem menuItemPurgeSeparator;
         private System.Windows.Forms.MenuItem menuItemPurgeSite;
         private System.Windows.Forms.MenuItem menuItemPurgeAllSites;
-        private System.Windows.Forms.MenuItem menuItem3;
+        private System.Windows.Forms.MenuItem menuItemSupportForum;
         private ToolTip tooltip;
 
         private VisualProgress vp;
@@ -209,7 +209,7 @@ namespace com.ellerix.rss {
             this.fileMenu = new System.Windows.Forms.MenuItem();
             this.menuItemUpdate = new System.Windows.Forms.MenuItem();
             this.menuItemOutputFolder = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.menuItemOPMLSeparator = new System.Windows.Forms.MenuItem();
             this.menuItemImportOPML = new System.Windows.Forms.MenuItem();
             this.menuItemExportOPML = new System.Windows.Forms.MenuItem();
             this.menuItemSeparator2 = new System.Windows.Forms.MenuItem();
@@ -220,12 +220,12 @@ namespace com.ellerix.rss {
             this.menuItemNewSite = new System.Windows.Forms.MenuItem();
             this.menuItemEditSite = new System.Windows.Forms.MenuItem();
             this.menuItemDeleteSite = new System.Windows.Forms.MenuItem();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.menuItemPurgeSeparator = new System.Windows.Forms.MenuItem();
             this.menuItemPurgeSite = new System.Windows.Forms.MenuItem();
             this.menuItemPurgeAllSites = new System.Windows.Forms.MenuItem();
             this.helpMenu = new System.Windows.Forms.MenuItem();
             this.menuItemEmail = new System.Windows.Forms.MenuItem();
-            this.menuItem3 = new System.Windows.Forms.MenuItem();
+            this.menuItemSupportForum = new System.Windows.Forms.MenuItem();
             this.menuItemHelpWeb = new System.Windows.Forms.MenuItem();
             this.opmlImportFileDialog = new System.Windows.Forms.OpenFileDialog();
             this.opmlExportFileDialog = new System.Windows.Forms.SaveFileDialog();
@@ -328,7 +328,7 @@ namespace com.ellerix.rss {
             this.fileMenu.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
             this.menuItemUpdate,
             this.menuItemOutputFolder,
-            this.menuItem2,
+            this.menuItemOPMLSeparator,
             this.menuItemImportOPML,
             this.menuItemExportOPML,
             this.menuItemSeparator2,
@@ -350,10 +350,10 @@ namespace com.ellerix.rss {
             this.menuItemOutputFolder.Text = "Explore &Output Folder";
             this.menuItemOutputFolder.Click += new System.EventHandler( this.menuItemOutputFolder_Click );
             // 
-            // menuItem2
+            // menuItemOPMLSeparator
             // 
-            this.menuItem2.Index = 2;
-            this.menuItem2.Text = "-";
+            this.menuItemOPMLSeparator.Index = 2;
+            this.menuItemOPMLSeparator.Text = "-";
             // 
             // menuItemImportOPML
             // 
@@ -396,7 +396,7 @@ namespace com.ellerix.rss {
             this.menuItemNewSite,
             this.menuItemEditSite,
             this.menuItemDeleteSite,
-            this.menuItem1,
+            this.menuItemPurgeSeparator,
             this.menuItemPurgeSite,
             this.menuItemPurgeAllSites} );
             this.siteMenu.Text = "&Site";
@@ -421,10 +421,10 @@ namespace com.ellerix.rss {
             this.menuItemDeleteSite.Text = "&Delete";
             this.menuItemDeleteSite.Click += new System.EventHandler( this.menuItemDeleteSite_Click );
             // 
-            // menuItem1
+            // menuItemPurgeSeparator
             // 
-            this.menuItem1.Index = 3;
-            this.menuItem1.Text = "-";
+            this.menuItemPurgeSeparator.Index = 3;
+            this.menuItemPurgeSeparator.Text = "-";
             // 
             // menuItemPurgeSite
             // 
@@ -443,7 +443,7 @@ namespace com.ellerix.rss {
             this.helpMenu.Index = 2;
             this.helpMenu.MenuItems.AddRange( new System.Windows.Forms.MenuItem[] {
             this.menuItemEmail,
-            this.menuItem3,
+            this.menuItemSupportForum,
             this.menuItemHelpWeb} );
             this.helpMenu.Text = "&Help";
             // 
@@ -453,11 +453,11 @@ namespace com.ellerix.rss {
             this.menuItemEmail.Text = "&E-mail Support";
             this.menuItemEmail.Click += new System.EventHandler( this.menuItemEmail_Click );
             // 
-            // menuItem3
+            // menuItemSupportForum
             // 
-            this.menuItem3.Index = 1;
-            this.menuItem3.Text = "Support &Forum";
-            this.menuItem3.Click += new System.EventHandler( this.menuItem3_Click );
+            this.menuItemSupportForum.Index = 1;
+            this.menuItemSupportForum.Text = "Support &Forum";
+            this.menuItemSupportForum.Click += new System.EventHandler( this.menuItemSupportForum_Click );
             // 
             // menuItemHelpWeb
             // 
@@ -747,7 +747,7 @@ namespace com.ellerix.rss {
             sc.Open( "http://www.feedtools.example/Software/ReallySimpleSnagger/" );
         }
 
-        private void menuItem3_Click( object sender, EventArgs e ) {
+        private void menuItemSupportForum_Click( object sender, EventArgs e ) {
             Shell32.ShellClass sc = new Shell32.ShellClass();
             sc.Open( "http://www.feedtools.example/Boards/viewforum.php?f=1" );
         }

@@ -32,7 +32,7 @@ namespace com.ellerix.rss {
         private System.Windows.Forms.RadioButton descriptionOld;
         private System.Windows.Forms.RadioButton descriptionNew;
         private System.Windows.Forms.RadioButton descriptionBoth;
-        private System.Windows.Forms.Button testLinkButton1;
+        private System.Windows.Forms.Button urlTestLinkButton;
         private SiteRefs refs;
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace com.ellerix.rss {
             OnResize(e);
 
             tooltip.SetToolTip(testLinkButton, "Loads the URL and discusses some properties of it.");
-            tooltip.SetToolTip(testLinkButton1, "Loads the URL and discusses some properties of it.");
+            tooltip.SetToolTip(urlTestLinkButton, "Loads the URL and discusses some properties of it.");
             tooltip.SetToolTip(purgeButton, "Removes all of the content previously downloaded from this site.");
             tooltip.SetToolTip(title, "Title of the blog; use Test Link to load the description from the blog itself.");
             tooltip.SetToolTip(maxEntries, "Number of RSS Items to keep; large numbers consume more memory.");
@@ -151,9 +151,9 @@ namespace com.ellerix.rss {
             this.urlLabel.Top = this.siteGroup.Top + 10;
             this.url.Left = this.urlLabel.Left + this.urlLabel.Width + 10;
             this.url.Top = this.urlLabel.Top;
-            this.url.Width = this.siteGroup.Width - urlLabel.Width - 50 - testLinkButton1.Width;
-            this.testLinkButton1.Top = url.Top;
-            this.testLinkButton1.Left = url.Left + url.Width + 10;
+            this.url.Width = this.siteGroup.Width - urlLabel.Width - 50 - urlTestLinkButton.Width;
+            this.urlTestLinkButton.Top = url.Top;
+            this.urlTestLinkButton.Left = url.Left + url.Width + 10;
 
             this.titleLabel.Left = this.siteGroup.Left + 10;
             this.titleLabel.Top = this.urlLabel.Top + this.urlLabel.Height + 10;
@@ -212,7 +212,7 @@ namespace com.ellerix.rss {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SiteEditor));
             this.siteGroup = new System.Windows.Forms.GroupBox();
-            this.testLinkButton1 = new System.Windows.Forms.Button();
+            this.urlTestLinkButton = new System.Windows.Forms.Button();
             this.descriptionOld = new System.Windows.Forms.RadioButton();
             this.descriptionNew = new System.Windows.Forms.RadioButton();
             this.descriptionBoth = new System.Windows.Forms.RadioButton();
@@ -236,7 +236,7 @@ namespace com.ellerix.rss {
             // 
             // siteGroup
             // 
-            this.siteGroup.Controls.Add(this.testLinkButton1);
+            this.siteGroup.Controls.Add(this.urlTestLinkButton);
             this.siteGroup.Controls.Add(this.descriptionOld);
             this.siteGroup.Controls.Add(this.descriptionNew);
             this.siteGroup.Controls.Add(this.descriptionBoth);
@@ -256,14 +256,14 @@ namespace com.ellerix.rss {
             this.siteGroup.TabStop = false;
             this.siteGroup.Text = "Site";
             // 
-            // testLinkButton1
+            // urlTestLinkButton
             // 
-            this.testLinkButton1.Location = new System.Drawing.Point(503, 14);
-            this.testLinkButton1.Name = "testLinkButton1";
-            this.testLinkButton1.Size = new System.Drawing.Size(75, 23);
-            this.testLinkButton1.TabIndex = 1;
-            this.testLinkButton1.Text = "Test Link";
-            this.testLinkButton1.Click += new System.EventHandler(this.testLinkButton1_Click);
+            this.urlTestLinkButton.Location = new System.Drawing.Point(503, 14);
+            this.urlTestLinkButton.Name = "urlTestLinkButton";
+            this.urlTestLinkButton.Size = new System.Drawing.Size(75, 23);
+            this.urlTestLinkButton.TabIndex = 1;
+            this.urlTestLinkButton.Text = "Test Link";
+            this.urlTestLinkButton.Click += new System.EventHandler(this.urlTestLinkButton_Click);
             // 
             // descriptionOld
             // 
@@ -526,13 +526,13 @@ namespace com.ellerix.rss {
                             && node.hasAttribute("type")
                             && node.hasAttribute("rel")
                             && node.hasAttribute("href")) {
-                            string kind = node.getAttribute("rel");
-                            if (kind.ToLower().Equals("alternate")) {
-                                string ek = node.getAttribute("type").ToLower();
-                                if (ek.Equals("application/xml")
-                                    || ek.Equals("application/rss+xml")
-                                    || ek.Equals("application/atom+xml")
-                                    || ek.Equals("text/xml")) {
+                            string rel = node.getAttribute("rel");
+                            if (rel.ToLower().Equals("alternate")) {
+                                string type = node.getAttribute("type").ToLower();
+                                if (type.Equals("application/xml")
+                                    || type.Equals("application/rss+xml")
+                                    || type.Equals("application/atom+xml")
+                                    || type.Equals("text/xml")) {
 
                                     // The href is resolved against the page URL, so relative links
                                     // work. Only the first matching link is used.
@@ -581,7 +581,7 @@ namespace com.ellerix.rss {
             }
         }
 
-        private void testLinkButton1_Click(object sender, EventArgs e) {
+        private void urlTestLinkButton_Click(object sender, EventArgs e) {
             // The two Test Link buttons, one beside the URL and one in the button row, run the
             // same test.
             testLinkButton_Click(sender, e);

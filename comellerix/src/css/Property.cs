@@ -33,7 +33,7 @@ namespace com.ellerix.css
                 throw new Exception("Expected CSS Declaration");
             }
 
-            bool bBracket = false;
+            bool colonInName = false;
             int curr = pos;
             // Stops at whitespace, a colon, a brace or a semicolon, so the name ends at the first
             // of these.
@@ -49,15 +49,15 @@ namespace com.ellerix.css
 
             // A name run that still contains a colon, as in "color:red", is split so only the part
             // before the colon becomes the name.
-            StringList temp = StringList.makeList(property, ':', false);
+            StringList nameParts = StringList.makeList(property, ':', false);
 
-            if (temp.size() > 1)
+            if (nameParts.size() > 1)
             {
-                property = temp.at(0);
+                property = nameParts.at(0);
                 end = curr + property.Length;
                 // Marks that the colon was already found inside the run, so the colon check below
                 // is skipped.
-                bBracket = true;
+                colonInName = true;
             }
 
             pos = CSS.advanceString(declaration, end, length, true);
@@ -67,7 +67,7 @@ namespace com.ellerix.css
             {
                 throw new Exception("Expected CSS Property");
             }
-            else if (!bBracket && declaration[pos] != ':')
+            else if (!colonInName && declaration[pos] != ':')
             {
                 throw new Exception("Expected CSS Colon");
             }
@@ -88,31 +88,31 @@ namespace com.ellerix.css
             // Interpret the value of the CSS Declaration
             while (pos != length)
             {
-                int ss = pos;
-                int ee = CSS.advanceString(declaration, ss, length, false, false, false, true, true, true, false);
+                int tokenStart = pos;
+                int tokenEnd = CSS.advanceString(declaration, tokenStart, length, false, false, false, true, true, true, false);
 
-                pos = ee;
+                pos = tokenEnd;
 
                 // Braces are rejected anywhere in the value, not only in the name.
-                if (declaration[ee - 1] == '{' || declaration[ee - 1] == '}')
+                if (declaration[tokenEnd - 1] == '{' || declaration[tokenEnd - 1] == '}')
                 {
                     throw new Exception("CSSDeclarationUnexpectedBracket");
                 }
 
                 // A trailing semicolon is excluded from the value text.
-                if (declaration[ee - 1] == ';')
+                if (declaration[tokenEnd - 1] == ';')
                 {
-                    ee--;
+                    tokenEnd--;
                 }
 
                 // Value tokens are rejoined with single spaces, so "1px   solid" becomes "1px
                 // solid".
-                if (sb.Length != 0 && (ee - ss) != 0)
+                if (sb.Length != 0 && (tokenEnd - tokenStart) != 0)
                 {
                     sb.Append(' ');
                 }
 
-                sb.Append(declaration.Substring(ss, ee - ss));
+                sb.Append(declaration.Substring(tokenStart, tokenEnd - tokenStart));
 
                 pos = CSS.advanceString(declaration, pos, length, true);
             }
@@ -143,15 +143,15 @@ namespace com.ellerix.css
 
             while (pos != length)
             {
-                int vv = CSS.advanceString(declarations, pos, length, false, false, false, true, false, false, true);
+                int declarationEnd = CSS.advanceString(declarations, pos, length, false, false, false, true, false, false, true);
 
                 // With no semicolon left, the rest of the text is treated as the last declaration.
-                if (vv == -1)
+                if (declarationEnd == -1)
                 {
-                    vv = length;
+                    declarationEnd = length;
                 }
 
-                string cssDecl = declarations.Substring(pos, vv - pos);
+                string cssDecl = declarations.Substring(pos, declarationEnd - pos);
 
                 // Drops the closing brace of the block from the final declaration.
                 if (cssDecl.EndsWith("}"))
@@ -187,13 +187,13 @@ namespace com.ellerix.css
                 }
 
                 // Reaching the closing brace at the end of the text ends the block.
-                if (vv == length && declarations[vv - 1] == '}')
+                if (declarationEnd == length && declarations[declarationEnd - 1] == '}')
                 {
                     break;
                 }
 
                 // Whitespace
-                pos = CSS.advanceString(declarations, vv, length, true);
+                pos = CSS.advanceString(declarations, declarationEnd, length, true);
             }
 
             return set;

@@ -39,8 +39,8 @@ namespace com.ellerix.css
                 // Selector runs are gathered until the opening brace; text between commas becomes
                 // one selector.
                 int length = rule.Length;
-                string sss = "";
-                bool bBracket = false;
+                string selectorText = "";
+                bool brace = false;
                 int pos = 0;
 
                 // Whitespace
@@ -52,22 +52,22 @@ namespace com.ellerix.css
 
                     pos = CSS.advanceString(rule, start, length, false, true, false, false, true, false, false);
 
-                    if (sss.Length > 0)
+                    if (selectorText.Length > 0)
                     {
-                        sss += " ";
+                        selectorText += " ";
                     }
 
                     // Stepping back leaves pos on the brace, which the declaration parse below
                     // skips with pos + 1.
                     if (pos != length && rule[pos - 1] == '{')
                     {
-                        bBracket = true;
+                        brace = true;
                         pos--;
                     }
 
                     if (start < pos)
                     {
-                        sss += rule.Substring(start, pos - start).Trim();
+                        selectorText += rule.Substring(start, pos - start).Trim();
                     }
 
                     pos = CSS.advanceString(rule, pos, length, true);
@@ -81,14 +81,14 @@ namespace com.ellerix.css
 
                     // A selector is finished when the text so far ends in a comma or the brace was
                     // reached.
-                    if (sss.EndsWith(",") || bBracket)
+                    if (selectorText.EndsWith(",") || brace)
                     {
                         // makeList splits on commas, and the pieces are rejoined with spaces to
                         // store one selector.
-                        this.selector.add(StringList.makeList(sss, ',', true).ToString(" ").Trim());
-                        sss = "";
+                        this.selector.add(StringList.makeList(selectorText, ',', true).ToString(" ").Trim());
+                        selectorText = "";
                     }
-                } while (!bBracket);
+                } while (!brace);
 
                 this.properties = Property.initializeProperties(rule.Substring(pos + 1));
             }

@@ -76,8 +76,8 @@ namespace com.ellerix.networking {
             /// is dropped.
             /// </summary>
             public static CredentialInfo create(String data) {
-                String _data = PasswordProtector.decodePassword(data);
-                StringList list = StringList.makeList(_data, '\n');
+                String decoded = PasswordProtector.decodePassword(data);
+                StringList list = StringList.makeList(decoded, '\n');
 
                 if (list.size() != 11) {
                     throw new Exception("Error decoding data.");
@@ -89,14 +89,14 @@ namespace com.ellerix.networking {
                     throw new Exception("Error decoding data.");
                 }
 
-                String __url = PasswordProtector.decodePassword(list.at(2));
+                String urlText = PasswordProtector.decodePassword(list.at(2));
                 NetworkCredential cred = new NetworkCredential();
 
                 cred.UserName = PasswordProtector.decodePassword(list.at(4));
                 cred.Password = PasswordProtector.decodePassword(list.at(6));
                 cred.Domain = PasswordProtector.decodePassword(list.at(8));
 
-                return new CredentialInfo(new URL(__url), cred);
+                return new CredentialInfo(new URL(urlText), cred);
             }
             /// <summary>
             /// The password is always left null, so listings built from this never carry it.
@@ -122,11 +122,11 @@ namespace com.ellerix.networking {
         /// Returns -1 when no entry has an equal URL; add and remove depend on that value.
         /// </summary>
         internal int getIndex(URL url) {
-            for (int n1 = 0; n1 < credentials.Count; n1++) {
-                CredentialInfo info = (CredentialInfo)credentials[n1];
+            for (int index = 0; index < credentials.Count; index++) {
+                CredentialInfo info = credentials[index];
 
                 if (url.Equals(info.getUrl())) {
-                    return n1;
+                    return index;
                 }
             }
             return -1;

@@ -139,7 +139,7 @@ namespace com.ellerix.rss
 		public void completed (Site site) 
 		{
 			if (this.siteProgress.InvokeRequired) {
-				startingCallback i = new startingCallback(this.completed);
+				completedCallback i = new completedCallback(this.completed);
 				this.Invoke(i, new object[] { site });
 			} else {
 				this.totalProgress.PerformStep();

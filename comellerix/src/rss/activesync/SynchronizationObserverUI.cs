@@ -45,9 +45,9 @@ namespace com.ellerix.rss.activesync
             {
                 // A false result means no subscription was made, so the form closes at once, even
                 // one that otherwise only hides, instead of showing stale fields.
-                bool status = com.ellerix.rss.activesync.CORBA.subscribeObserver(this, true);
+                bool subscribed = com.ellerix.rss.activesync.CORBA.subscribeObserver(this, true);
 
-                if (!status)
+                if (!subscribed)
                 {
                     MessageBox.Show("Unable to connect to the service; it may not be running at this time.",
                         "Unable to connect.", MessageBoxButtons.OK, MessageBoxIcon.Error);
