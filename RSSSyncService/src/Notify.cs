@@ -129,7 +129,7 @@ namespace com.ellerix.rss.activesync
         }
         private void showStatusMenuItem_Click(object sender, EventArgs e)
         {
-            ((Control)this.syncObserver).Show();
+            this.syncObserver.Show();
         }
 
         private void showRSSMenuItem_Click(object sender, EventArgs e)

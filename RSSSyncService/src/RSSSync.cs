@@ -40,12 +40,10 @@ namespace com.ellerix.rss.activesync
 
         public bool isDevicePresent()
         {
-            bool returnValue;
             lock (this)
             {
-                returnValue = this.deviceActive;
+                return this.deviceActive;
             }
-            return returnValue;
         }
 
         private void activeSync_Active()

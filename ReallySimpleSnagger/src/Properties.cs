@@ -39,7 +39,7 @@ namespace com.ellerix.rss {
             workingDirectory.Text = RSSConfig.getWorkingDirectory();
             handheldDirectory.Text = RSSConfig.getHandheldDirectory();
             feedBaseDirectory.Text = RSSConfig.getActualFeedBaseDirectory();
-            maxEntries.Value = (decimal)RSSConfig.getMaximumPagesToKeep();
+            maxEntries.Value = RSSConfig.getMaximumPagesToKeep();
             saveEnclosures.Checked = RSSConfig.getSaveEnclosures();
             generateRSS.Checked = RSSConfig.getGenerateRSS();
             IndexDescriptions desc = RSSConfig.getDescriptionInIndex();
@@ -50,7 +50,7 @@ namespace com.ellerix.rss {
             descriptionOld.Checked = desc == IndexDescriptions.OLD;
             descriptionBoth.Checked = desc == IndexDescriptions.BOTH || desc == IndexDescriptions.NONE;
             indexDescriptions_CheckedChanged(null, null);
-            httpTimeout.Value = (decimal)Math.Max(RSSConfig.getHttpTimeout(), 1000);
+            httpTimeout.Value = Math.Max(RSSConfig.getHttpTimeout(), 1000);
             loggingLevel.SelectedIndex = Math.Max(loggingLevel.Items.IndexOf(RSSConfig.getLoggingLevel()), 0);
             using (ActiveSyncInstaller installer = new ActiveSyncInstaller()) {
                 activeSync.Checked = installer.isInstalled();

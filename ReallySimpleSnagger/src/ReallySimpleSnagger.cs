@@ -628,7 +628,7 @@ namespace com.ellerix.rss {
                     if ( se.ShowDialog( this ) == DialogResult.OK ) {
                         // The editor may change the URL, so the row text is refreshed here.
                         // Otherwise later lookups by item.Text would no longer find the site.
-                        item.Text = s.getURL().ToString();
+                        item.Text = s.getURL();
                         sites.saveSites();
                         item.SubItems[0].Text = s.getURL();
                         item.SubItems[1].Text = s.getTitle();

@@ -44,7 +44,7 @@ namespace com.ellerix.rss {
             // stays disabled.
             this.site = new Site("");
             purgeButton.Enabled = false;
-            this.maxEntries.Value = (decimal)RSSConfig.getMaximumPagesToKeep();
+            this.maxEntries.Value = RSSConfig.getMaximumPagesToKeep();
             configureIndexDescriptions(RSSConfig.getDescriptionInIndex());
             this.saveEnclosures.Checked = RSSConfig.getSaveEnclosures();
             this.generateRSS.Checked = RSSConfig.getGenerateRSS();
@@ -96,14 +96,14 @@ namespace com.ellerix.rss {
             // These references are what Purge removes, so Purge is only enabled in this
             // constructor.
             this.refs = sites.getSiteReferences();
-            this.url.Text = s.getURL().ToString();
+            this.url.Text = s.getURL();
             this.title.Text = s.getTitle();
             // A title equal to the URL is shown as empty, because the title field is optional.
             if (title.Text.Equals(url.Text))
                 title.Text = "";
             // The NumericUpDown maximum is 10000 and its minimum is the default 0; a stored value
             // outside that range throws here.
-            maxEntries.Value = (decimal)s.getMaximumPagesToKeep();
+            maxEntries.Value = s.getMaximumPagesToKeep();
             generateRSS.Checked = s.shouldGenerateRSS();
             saveEnclosures.Checked = s.shouldSaveEnclosures();
             configureIndexDescriptions(s.getDescriptionInIndex());

@@ -1,12 +1,9 @@
 using System;
 using System.Reflection;
-using System.Timers;
 using System.Collections.Generic;
 using System.Text;
-using System.Reflection;
 
 using log4net;
-using EX = System.TimeoutException;
 
 using com.ellerix.engine;
 using com.ellerix.feeds;
@@ -199,7 +196,7 @@ namespace com.ellerix.css {
 								// backslash and the break (CR LF counted as one) are skipped
 								// together.
 								if ((c == '\\') && (startAt + 1 != length)) {
-								  if ((str[startAt + 1] == '\n') || (str[startAt + 1] == '\r') || (str[startAt + 1] == (char) 12)) {
+								  if ((str[startAt + 1] == '\n') || (str[startAt + 1] == '\r') || (str[startAt + 1] == '\f')) {
 										if ((str[startAt + 1] == '\r') && (startAt + 2 != length)) {
 											if (str[startAt + 2] == '\n') {
 												startAt++;

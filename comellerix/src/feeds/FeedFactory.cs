@@ -15,7 +15,7 @@ namespace com.ellerix.feeds {
             XmlDocument doc = new XmlDocument();
 
             try {
-                doc.LoadXml(text.Trim().TrimStart((char)0xFEFF));
+                doc.LoadXml(text.Trim().TrimStart('\uFEFF'));
             } catch (XmlException) {
                 return null;
             }

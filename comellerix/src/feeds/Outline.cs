@@ -81,7 +81,7 @@ namespace com.ellerix.feeds
 			try {
 				return new URL(urlValue);
 			} catch (MalformedURLException ex) {
-				log.Debug("URL referenced, " + urlValue + ", is invalid for " + attribute + ".", (System.Exception) ex);
+				log.Debug("URL referenced, " + urlValue + ", is invalid for " + attribute + ".", ex);
 				return null;
 			}
 		}

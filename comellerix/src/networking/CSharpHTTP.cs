@@ -53,55 +53,38 @@ namespace com.ellerix.networking {
                     }
                     return builder.ToString();
                 }
-                {
-                    // Caching is turned off so every call reaches the server.
-                    HttpRequestCachePolicy policy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
-                    httpRqst.CachePolicy = policy;
-                    httpRqst.Timeout = defaultTimeout;
-                    if (credentials != null) {
-                        httpRqst.Credentials = credentials;
-                    }
-                    httpRqst.AllowAutoRedirect = true;
-                    {
-                        WebResponse response = httpRqst.GetResponse();
+                // Caching is turned off so every call reaches the server.
+                HttpRequestCachePolicy policy = new HttpRequestCachePolicy(HttpRequestCacheLevel.NoCacheNoStore);
+                httpRqst.CachePolicy = policy;
+                httpRqst.Timeout = defaultTimeout;
+                if (credentials != null) {
+                    httpRqst.Credentials = credentials;
+                }
+                httpRqst.AllowAutoRedirect = true;
+                WebResponse response = httpRqst.GetResponse();
 
-                        // Address holds the address after any redirect; getActualURL reads it, so
-                        // it has no value before a successful call.
-                        location = httpRqst.Address.ToString();
-                        using (response) {
-                            Stream respBody = response.GetResponseStream();
-                            {
-                                // The body is always decoded as UTF-8, whatever charset the
-                                // response announces.
-                                System.Text.Encoding encoding = Encoding.GetEncoding("utf-8");
-                                {
-                                    StreamReader respReader = new StreamReader(respBody, encoding);
-                                    {
-                                        char[] buffer = new char[4096];
-                                        {
-                                            int count = respReader.Read(buffer, 0, 4096);
-                                            {
-                                                StringBuilder respBuilder = new StringBuilder();
-                                                {
-                                                    while (count > 0) {
-                                                        String output = new String(buffer, 0, count);
+                // Address holds the address after any redirect; getActualURL reads it, so
+                // it has no value before a successful call.
+                location = httpRqst.Address.ToString();
+                using (response) {
+                    Stream respBody = response.GetResponseStream();
+                    // The body is always decoded as UTF-8, whatever charset the
+                    // response announces.
+                    System.Text.Encoding encoding = Encoding.GetEncoding("utf-8");
+                    StreamReader respReader = new StreamReader(respBody, encoding);
+                    char[] buffer = new char[4096];
+                    int count = respReader.Read(buffer, 0, buffer.Length);
+                    StringBuilder respBuilder = new StringBuilder();
 
-                                                        respBuilder.Append(output);
-                                                        count = respReader.Read(buffer, 0, 4096);
-                                                    }
-                                                    respReader.Close();
-                                                    if (response != null) {
-                                                        response.Close();
-                                                    }
-                                                    return respBuilder.ToString();
-                                                }
-                                            }
-                                        }
-                                    }
-                                }
-                            }
-                        }
+                    while (count > 0) {
+                        respBuilder.Append(new String(buffer, 0, count));
+                        count = respReader.Read(buffer, 0, buffer.Length);
                     }
+                    respReader.Close();
+                    if (response != null) {
+                        response.Close();
+                    }
+                    return respBuilder.ToString();
                 }
             } catch (Exception e) {
                 // Wraps every failure with the URL in front of the message and keeps the first
