@@ -76,21 +76,21 @@ namespace com.ellerix.rss.activesync
             syncThread.Start();
 
             notifyIcon.DoubleClick += new EventHandler(this.notifyIcon_DoubleClick);
-            this.notifyContextMenu.Popup += new EventHandler(this.syncNowMenuItem_Popup);
+            this.notifyContextMenu.Popup += new EventHandler(this.notifyContextMenu_Popup);
         }
 
         /// <summary>
         /// Sync Now is enabled only when no sync is running and the device is currently connected.
         /// This is checked each time the menu opens.
         /// </summary>
-        private void syncNowMenuItem_Popup(object sender, EventArgs e)
+        private void notifyContextMenu_Popup(object sender, EventArgs e)
         {
-            bool visible = !this.currentProcessing;
-            if (visible)
+            bool enabled = !this.currentProcessing;
+            if (enabled)
             {
-                visible = this.sync.isDevicePresent();
+                enabled = this.sync.isDevicePresent();
             }
-            this.syncNowMenuItem.Enabled = visible;
+            this.syncNowMenuItem.Enabled = enabled;
         }
 
 
